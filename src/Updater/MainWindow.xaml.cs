@@ -7,6 +7,7 @@ using System.Windows;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
 using System.Windows.Media;//for Color
+using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;//for bitmapimage
 using System.Threading.Tasks;
 using System.Windows.Input;
@@ -14,13 +15,131 @@ using System.Windows.Controls;//user controls
 using Microsoft.Win32;//Registry
 using Newtonsoft.Json.Linq;
 using MaterialDesignThemes.Wpf;
+using ICSharpCode.AvalonEdit;
 
-namespace Updater
+namespace App.Browser
 {
     public sealed partial class MainWindow : Window
     {
+        private readonly FadeController fadeController = new FadeController();
+        private string SavedText;
+        private string CurrentText;
+        private TabItem editorTab;
+        private string launchTarget;
+
+        private void SelectFifthTab()
+        {
+            TabHost.SelectedIndex = 4;
+        }
+
+        private void InitializeAsync()
+        {
+            PopulateTree();
+        }
+
+        private void ReloadAsync()
+        {
+            PopulateTree();
+            RefreshStatusLabel(this, EventArgs.Empty);
+        }
+
+        // Ends the startup lock; the licence prompt then stays over the tabs until a key is accepted.
+        private void CompleteStartup()
+        {
+            RootGrid.IsHitTestVisible = true;
+            BlurEffect.Radius = 0;
+            if (!ActivateLicense(PasswordBox.Password))
+            {
+                FadeTabsAsync();
+            }
+        }
+
+        private void OnActivateClick(object sender, RoutedEventArgs e)
+        {
+            if (ActivateLicense(PasswordBox.Password))
+            {
+                AnimateResetAsync();
+            }
+        }
+
         private sealed partial class ChildEnumerable<T> : IEnumerable<T>, IEnumerable, IEnumerator<T>, IDisposable, IEnumerator where T : DependencyObject
         {
+            public DependencyObject Root;
+            private int state;
+            private readonly int threadId;
+            private T current;
+            private DependencyObject current2;
+            private int index;
+            private IEnumerator<T> below;
+
+            public ChildEnumerable(int state)
+            {
+                this.state = state;
+                threadId = Environment.CurrentManagedThreadId;
+            }
+
+            T IEnumerator<T>.Current
+            {
+                get { return current; }
+            }
+
+            object IEnumerator.Current
+            {
+                get { return current; }
+            }
+
+            // Yields each child that is a T, then every T below that child, child by child.
+            bool IEnumerator.MoveNext()
+            {
+                if (state == 0)
+                {
+                    index = -1;
+                }
+                else if (state != 1)
+                {
+                    return false;
+                }
+                state = -1;
+                if (current2 == null)
+                {
+                    return false;
+                }
+                while (true)
+                {
+                    if (below != null && below.MoveNext())
+                    {
+                        current = below.Current;
+                        state = 1;
+                        return true;
+                    }
+                    index++;
+                    if (index >= VisualTreeHelper.GetChildrenCount(current2))
+                    {
+                        below = null;
+                        return false;
+                    }
+                    DependencyObject child = VisualTreeHelper.GetChild(current2, index);
+                    below = new ChildEnumerable<T>(0) { current2 = child };
+                    if (child is T)
+                    {
+                        current = (T)child;
+                        state = 1;
+                        return true;
+                    }
+                }
+            }
+
+            void IEnumerator.Reset()
+            {
+                throw new NotSupportedException();
+            }
+
+            void IDisposable.Dispose()
+            {
+                below = null;
+                state = -1;
+            }
+
             IEnumerator<T> IEnumerable<T>.GetEnumerator()
             {
                 ChildEnumerable<T> enumerator;
@@ -40,22 +159,6 @@ namespace Updater
             IEnumerator IEnumerable.GetEnumerator()
             {
                 return ((IEnumerable<T>)this).GetEnumerator();
-            }
-        }
-
-        private sealed class FileDownloader
-        {
-            public MainWindow Owner;
-            public string Address;
-
-            internal void DownloadFile()
-            {
-                WebClient client = new WebClient();
-                Uri uri = new Uri(Address);
-                string fileName = Path.GetFileName(uri.AbsolutePath);
-                client.DownloadProgressChanged += Owner.OnDownloadProgressChanged;
-                client.DownloadFileCompleted += Owner.OnDownloadFileCompleted;
-                client.DownloadFileAsync(uri, ResourceStrings.Get(-272297418) + fileName);
             }
         }
 
@@ -131,11 +234,11 @@ namespace Updater
 
             internal async Task OnDownloadProgress()
             {
-                ButtonProgressAssist.SetOpacity(Owner.DownloadButton, 1);
+                ButtonProgressAssist.SetOpacity(Owner.StopButton, 1);
                 double received = double.Parse(ProgressArgs.BytesReceived.ToString());
                 double total = double.Parse(ProgressArgs.TotalBytesToReceive.ToString());
                 double percent = received / total * 100;
-                ButtonProgressAssist.SetValue(Owner.DownloadButton, int.Parse(Math.Truncate(percent).ToString()));
+                ButtonProgressAssist.SetValue(Owner.StopButton, int.Parse(Math.Truncate(percent).ToString()));
             }
         }
 
@@ -148,18 +251,18 @@ namespace Updater
 
         private async Task LoadAvatarAsync()
         {
-            if (currentFilePath == string.Empty)
+            if (InputText == string.Empty)
             {
-                Psave.IsEnabled = false;
-                Tsave.IsEnabled = false;
+                PrimaryButton.IsEnabled = false;
+                SecondaryButton.IsEnabled = false;
             }
             else
             {
-                Psave.IsEnabled = true;
-                Tsave.IsEnabled = true;
+                PrimaryButton.IsEnabled = true;
+                SecondaryButton.IsEnabled = true;
             }
 
-            string content = ResourceStrings.Get(-272296541) + userId;
+            string content = ResourceStrings.Get(-272296541) + RepositoryPath;
             var resultImg2 = await Task.Run(() => new WebClient().DownloadString(content));
             var img_array = JObject.Parse(JToken.Parse(resultImg2).ToString());
             string img_url = Convert.ToString(img_array[ResourceStrings.Get(-272296739)][ResourceStrings.Get(-272296666)]);
@@ -168,39 +271,8 @@ namespace Updater
             image.BeginInit();
             image.UriSource = new Uri(img_url, UriKind.RelativeOrAbsolute);
             image.EndInit();
-            PFP.ImageSource = image;
+            AvatarBrush.ImageSource = image;
         }
-
-        private sealed class TabFactory
-        {
-            public string TabName;
-            public object Header;
-            public RegistryValueReader Context;
-
-            internal TabItem CreateTab()
-            {
-                return Context.Source.Entry.Owner.AddTab(TabName, Header.ToString());
-            }
-        }
-
-        #region GetRegistryItem
-        private sealed class RegistryValueReader
-        {
-            public string ValueName;
-            public RegistryHolder Source;
-
-            internal object ReadRegistryValue()
-            {
-                RegistryKey key = Source.Key;
-                return key.GetValue(ValueName);
-            }
-
-            internal string GetValueName()
-            {
-                return ValueName;
-            }
-        }
-        #endregion
 
         private sealed class EditorState
         {
@@ -284,11 +356,60 @@ namespace Updater
                     Header = ResourceStrings.Get(-272297253)
                 };
                 closeButton.Click += handlers.OnRenameClicked;
+                cm.Items.Add(renameButton);
+                cm.Items.Add(closeButton);
 
-                Owner.profileTabs.SelectedIndex = Owner.profileTabs.Items.Add(handlers.Tab);
-                Owner.profileTabs.SelectionChanged += handlers.OnTabSelected;
+                Owner.DocumentTabs.SelectedIndex = Owner.DocumentTabs.Items.Add(handlers.Tab);
+                Owner.DocumentTabs.SelectionChanged += handlers.OnTabSelected;
                 #endregion
                 #endregion
+            }
+        }
+
+        private sealed class EditorHandlers
+        {
+            public EditorState State;
+            public bool IsPolling;
+            public TextEditor Editor;
+            public TabItem Tab;
+            public TextBox TitleBox;
+
+            // The tab's content goes into the editor on its first load only.
+            internal void OnRefreshRequested(object sender, RoutedEventArgs e)
+            {
+                if (!IsPolling)
+                {
+                    IsPolling = true;
+                    Editor.Text = State.Title;
+                }
+            }
+
+            // Binds the Save command (Ctrl+S) in this tab's editor: it writes the editor's text to a file the user picks.
+            internal void BindSaveButton(object sender, RoutedEventArgs e)
+            {
+                Editor.CommandBindings.Add(new CommandBinding(ApplicationCommands.Save, OnSave));
+            }
+
+            private void OnSave(object sender, ExecutedRoutedEventArgs e)
+            {
+                SaveFileDialog dialog = new SaveFileDialog() { FileName = Tab.Header.ToString() };
+                if (dialog.ShowDialog() == true)
+                {
+                    File.WriteAllText(dialog.FileName, Editor.Text);
+                }
+            }
+
+            internal void OnRenameClicked(object sender, RoutedEventArgs e)
+            {
+                Tab.Header = TitleBox.Text;
+            }
+
+            internal void OnTabSelected(object sender, SelectionChangedEventArgs e)
+            {
+                if (State.Owner.DocumentTabs.SelectedItem == Tab)
+                {
+                    State.Owner.editorTab = Tab;
+                }
             }
         }
 
@@ -306,23 +427,27 @@ namespace Updater
                 fadeController.FadeIn(element);
             }
         }
+    }
 
-        private sealed partial class AsyncHandlers
+    public sealed class FadeController
+    {
+        private static readonly Duration FadeDuration = TimeSpan.FromMilliseconds(250);
+        private static readonly Duration SizeDuration = TimeSpan.FromMilliseconds(300);
+
+        public void FadeIn(UIElement element)
         {
-            public string Key;
-            public InvokeState Handler;
+            element.BeginAnimation(UIElement.OpacityProperty, new DoubleAnimation(1, FadeDuration));
+        }
 
-            [AsyncStateMachine(typeof(ItemClickStateMachine))]
-            internal void OnPreviewMouseDown(object sender, MouseButtonEventArgs e)
-            {
-                ItemClickStateMachine stateMachine = default;
-                stateMachine.owner = this;
-                stateMachine.args = e;
-                stateMachine.builder = AsyncVoidMethodBuilder.Create();
-                stateMachine.state = -1;
-                AsyncVoidMethodBuilder builder = stateMachine.builder;
-                builder.Start(ref stateMachine);
-            }
+        public void FadeOut(UIElement element)
+        {
+            element.BeginAnimation(UIElement.OpacityProperty, new DoubleAnimation(0, FadeDuration));
+        }
+
+        public void AnimateTo(FrameworkElement element, double width, double height)
+        {
+            element.BeginAnimation(FrameworkElement.WidthProperty, new DoubleAnimation(width, SizeDuration));
+            element.BeginAnimation(FrameworkElement.HeightProperty, new DoubleAnimation(height, SizeDuration));
         }
     }
 }

@@ -30,14 +30,6 @@ namespace App.Browser {
                 MainWindow.Instance.AddTab(Path.GetFileNameWithoutExtension(FilePath), File.ReadAllText(FilePath));
             }
         }
-        private sealed class TabItemBuilder {
-            public string Header;
-            public object Tag;
-            public RegistryValueProvider Model;
-            internal TabItem Build() {
-                return Model.Store.Host.AddTab(Header, Tag.ToString());
-            }
-        }
         private sealed class DispatchHelper {
             public object Source;
             public MainWindow Owner;
@@ -51,9 +43,9 @@ namespace App.Browser {
                         var parentDirectory = Path.GetDirectoryName(parentItem.Tag.ToString());
                         var files = Directory.GetFiles(parentItem.Tag.ToString());
                         for (int i = 0; i < files.Length; i++) {
-                            var handler = new MouseClickHandler();
-                            handler.Page = this;
-                            handler.Label = files[i];
+                            var handler = new FileItemHandler();
+                            handler.Owner = Owner;
+                            handler.FilePath = files[i];
                             TreeViewItem item = new TreeViewItem();
 
                             // Every branch below clears this again, so file nodes always end up
@@ -62,7 +54,7 @@ namespace App.Browser {
 
                             // With no backslash, LastIndexOf gives -1, so the whole path is kept
                             // as the name.
-                            string fileName = handler.Label.Substring(handler.Label.LastIndexOf("\\") + 1);
+                            string fileName = handler.FilePath.Substring(handler.FilePath.LastIndexOf("\\") + 1);
                             // Matches ".png" anywhere in the name, so "a.png.txt" also gets the
                             // document header.
                             bool isImage = fileName.Contains(".png");
@@ -79,9 +71,9 @@ namespace App.Browser {
                                     item.Items.Clear();
                                 }
                             }
-                            item.Tag = handler.Label;
-                            item.MouseDown += new MouseButtonEventHandler(handler.HandleMouseDown);
-                            item.MouseDoubleClick += new MouseButtonEventHandler(handler.HandleDoubleClick);
+                            item.Tag = handler.FilePath;
+                            item.MouseDown += new MouseButtonEventHandler(handler.OnItemClick);
+                            item.MouseDoubleClick += new MouseButtonEventHandler(handler.OnItemDoubleClick);
                             item.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString(Owner.ItemForeground));
                             item.Expanded += new RoutedEventHandler(Owner.OnItemExpanded);
                             parentItem.Items.Add(item);
@@ -106,44 +98,6 @@ namespace App.Browser {
                 }
             }
         }
-        private sealed class ItemActions {
-            public string Url;
-            public JObject Metadata;
-            public TextBlock TitleText;
-            public Downloader Owner;
-            internal string DownloadText() {
-                var c = new WebClient();
-                var latestVersion = c.DownloadString(Url);
-                return latestVersion;
-            }
-            internal void OpenLink(object sender, RoutedEventArgs e) {
-                string url = Strings.Lookup(2050087201);
-                Process.Start(url + Convert.ToString(Metadata["Release_Page"]));
-            }
-            internal void Submit(object sender, RoutedEventArgs e) {
-                try {
-                    // The random four-character suffix keeps repeated tabs from sharing a name.
-                    Owner.Owner.AddTab(Strings.Lookup(2050087061) + MainWindow.GenerateRandomString(4), "/deps\n/releases\n/source\n" + TitleText.Text + " Stable v" + Convert.ToString(Metadata["Version"]) + "\nDownloaded from Github Releases.");
-                    // Switches to the first tab after the new one is added.
-                    Owner.Owner.MainTabs.SelectedIndex = 0;
-                } catch (Exception ex) {
-                    MessageBox.Show("Unable to update file explorer to show the updated version\n" + ex.ToString() + Strings.Lookup(2050087120) + ex?.ToString(), "Error");
-                }
-            }
-            internal void RunSelected(object sender, RoutedEventArgs e) {
-                var fullDownloadPath = Convert.ToString(Metadata["Version"]);
-                // Paths are tried in order, and only the first one that exists gets the install.
-                if (MainWindow.PathExists(Owner.Owner.GamePath)) {
-                    ConfigWriter.Install(fullDownloadPath);
-                } else if (MainWindow.PathExists(Owner.Owner.ModPath)) {
-                    ArchiveExtractor.Install(fullDownloadPath);
-                } else if (MainWindow.PathExists(Owner.Owner.TertiaryPath)) {
-                    PackageInstaller.Install(fullDownloadPath);
-                } else {
-                    MessageBox.Show("Couldn't Dowload The Update", Strings.Lookup(2050087081), MessageBoxButton.OK, MessageBoxImage.Hand);
-                }
-            }
-        }
         private sealed class DownloadProgressUpdater {
             public MainWindow Owner;
             public DownloadProgressChangedEventArgs ProgressArgs;
@@ -160,6 +114,13 @@ namespace App.Browser {
                 // Truncation means 99.9 shows as 99, so the bar reaches 100 only when every byte
                 // has arrived.
                 ButtonProgressAssist.SetValue(Owner.StopButton, int.Parse(Math.Truncate(percent).ToString()));
+            }
+        }
+        private sealed class StringDownloader {
+            public string url;
+            internal string DownloadText() {
+                var c = new WebClient();
+                return c.DownloadString(url);
             }
         }
         private async Task LoadRepositoryInfoAsync() {
@@ -190,14 +151,6 @@ namespace App.Browser {
             image.UriSource = new Uri(imageLink, UriKind.RelativeOrAbsolute);
             image.EndInit();
             AvatarBrush.ImageSource = image;
-        }
-        private sealed partial class ClickHandlerState : IAsyncStateMachine {
-            public int State;
-            public AsyncVoidMethodBuilder Builder;
-            public object Sender;
-            public RoutedEventArgs EventArgs;
-            public MainWindow Owner;
-            private TaskAwaiter Awaiter;
         }
     }
 }

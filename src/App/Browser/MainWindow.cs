@@ -12,16 +12,56 @@ using System.Windows.Markup;
 using System.Windows.Media;
 using System.Windows.Media.Effects;
 using System.Windows.Threading;
-using ICSharpCode.AvalonEdit.Search;
 using MaterialDesignThemes.Wpf;
 using Microsoft.Web.WebView2.Wpf;
 using Newtonsoft.Json;
-using WpfAnimatedGif;
 
 namespace App.Browser
 {
 	public sealed partial class MainWindow : Window
 	{
+		public static MainWindow Instance;
+
+		public string ItemForeground = "#FFDDDDDD";
+		public string FolderIconColor = "#FFE8B84A";
+		public string DocumentIconColor = "#FF6FA8DC";
+		public string ShortcutIconColor = "#FF93C47D";
+		public string PanelBackground = "#FF2D2D30";
+		public string ButtonBackground = "#FF3E3E42";
+		public string HeaderBackground = "#FF252526";
+		public string TextForeground = "#FFDDDDDD";
+		public string IconForeground = "#FF6FA8DC";
+		public string CloseForeground = "#FFE06666";
+		public string MinimizeForeground = "#FFB7B7B7";
+		private string accentColor = "#FF7B68EE";
+
+		// The lazy-load placeholder that every unread folder holds until it is first expanded.
+		public readonly object PlaceholderItem = new object();
+
+		public string CheckUrl;
+		public string GamePath;
+		public string ModPath;
+		public string TertiaryPath;
+		public string InputText;
+		public string RepositoryPath;
+
+		public MainWindow()
+		{
+			InitializeComponent();
+			Instance = this;
+		}
+
+		public string ProfileLink
+		{
+			get { return ProfileLinkBox.Text; }
+			set { ProfileLinkBox.Text = value; }
+		}
+
+		public static bool PathExists(string path)
+		{
+			return File.Exists(path) || Directory.Exists(path);
+		}
+
 		private void ApplyThemeDictionary(string theme)
 		{
 			ResourceDictionary dictionary = new ResourceDictionary();
@@ -132,17 +172,17 @@ namespace App.Browser
 
 		private void RefreshStatusLabel(object sender, EventArgs e)
 		{
-			if (ahs(GamePath))
+			if (PathExists(GamePath))
 			{
 				StatusLabel.Content = FindResource(StringTable.Lookup(2050091701));
 				return;
 			}
-			if (ahs(ModPath))
+			if (PathExists(ModPath))
 			{
 				StatusLabel.Content = FindResource(StringTable.Lookup(2050091651));
 				return;
 			}
-			if (ahs(TertiaryPath))
+			if (PathExists(TertiaryPath))
 			{
 				StatusLabel.Content = FindResource(StringTable.Lookup(2050091667));
 				return;

@@ -16,7 +16,7 @@ using ICSharpCode.AvalonEdit;
 using ICSharpCode.AvalonEdit.Rendering;
 using MaterialDesignThemes.Wpf;
 
-namespace App.Editor
+namespace App.Browser
 {
 	public sealed partial class MainWindow : Window, IComponentConnector, IStyleConnector
 	{
@@ -25,7 +25,7 @@ namespace App.Editor
 			try
 			{
 				// The tree is emptied first so that a reload does not add the same entries twice.
-				this.FolderTree.Items.Clear();
+				this.FileTree.Items.Clear();
 				string[] directories;
 				// Only the top level is read, folders first and then files, in the order the file
 				// system returns them. Sub-folders are not read here.
@@ -43,22 +43,22 @@ namespace App.Editor
 					treeViewItem.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString(StringResolver.Resolve(-208049071)));
 					// The placeholder child gives the folder an expand arrow without reading its
 					// contents now.
-					treeViewItem.Items.Add(this.placeholderItem);
+					treeViewItem.Items.Add(this.PlaceholderItem);
 					treeViewItem.Expanded += this.OnTreeItemExpanded;
-					this.FolderTree.Items.Add(treeViewItem);
+					this.FileTree.Items.Add(treeViewItem);
 				}
 				string[] files;
 				files = Directory.GetFiles(StringResolver.Resolve(-208056095));
 				for (int i = 0; i < files.Length; i++)
 				{
-					MainWindow.FileEntryContext fileEntry = new MainWindow.FileEntryContext();
-					fileEntry.window = this;
-					fileEntry.filePath = files[i];
+					MainWindow.FileItemHandler fileEntry = new MainWindow.FileItemHandler();
+					fileEntry.Owner = this;
+					fileEntry.FilePath = files[i];
 					TreeViewItem treeViewItem2 = new TreeViewItem();
 					// Every branch below clears this again, so a file item never keeps a child or
 					// shows an expander.
-					treeViewItem2.Items.Add(this.placeholderItem);
-					string text4 = fileEntry.filePath.Substring(fileEntry.filePath.LastIndexOf(StringResolver.Resolve(-208049097)) + 1);
+					treeViewItem2.Items.Add(this.PlaceholderItem);
+					string text4 = fileEntry.FilePath.Substring(fileEntry.FilePath.LastIndexOf(StringResolver.Resolve(-208049097)) + 1);
 					// Contains is case-sensitive and matches anywhere in the name. The first test
 					// wins, so a name matching both gets the file icon.
 					bool flag = text4.Contains(StringResolver.Resolve(-208049073));
@@ -83,12 +83,12 @@ namespace App.Editor
 						}
 					}
 					// Tag holds the full path. The header is only for display.
-					treeViewItem2.Tag = fileEntry.filePath;
-					treeViewItem2.MouseDown += fileEntry.OnMouseDown;
-					treeViewItem2.MouseDoubleClick += fileEntry.OnMouseDoubleClick;
+					treeViewItem2.Tag = fileEntry.FilePath;
+					treeViewItem2.MouseDown += fileEntry.OnItemClick;
+					treeViewItem2.MouseDoubleClick += fileEntry.OnItemDoubleClick;
 					treeViewItem2.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString(StringResolver.Resolve(-208049071)));
 					treeViewItem2.Expanded += this.OnTreeItemExpanded;
-					this.FolderTree.Items.Add(treeViewItem2);
+					this.FileTree.Items.Add(treeViewItem2);
 				}
 			}
 			catch (Exception ex)
@@ -109,7 +109,7 @@ namespace App.Editor
 		{
 			try
 			{
-				PopupWindow popupWindow = new PopupWindow();
+				FileViewerWindow popupWindow = new FileViewerWindow();
 				// The point is relative to the window's root, so the window's Left and Top are
 				// added. Example: a click at (100, 50) in a window at (300, 200) puts the popup at
 				// (390, 240).
@@ -117,38 +117,11 @@ namespace App.Editor
 				popupWindow.Left = position.X - 10.0 + this.Left;
 				popupWindow.Top = position.Y - 10.0 + this.Top;
 				popupWindow.Owner = this;
-				popupWindow.ShowPage(path);
+				popupWindow.ShowFile(path);
 			}
 			catch
 			{
 			}
-		}
-
-		public StackPanel CreateFolderHeader(string text)
-		{
-			StackPanel stackPanel = new StackPanel();
-			stackPanel.Orientation = Orientation.Horizontal;
-			// The 24x24 canvas is scaled into 16x16, a factor of 2/3.
-			Viewbox viewbox = new Viewbox();
-			viewbox.Height = 16.0;
-			viewbox.Width = 16.0;
-			Canvas canvas = new Canvas();
-			canvas.Width = 24.0;
-			canvas.Height = 24.0;
-			PackIcon packIcon = new PackIcon();
-			packIcon.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString(StringResolver.Resolve(-208049071)));
-			packIcon.Width = 24.0;
-			packIcon.Height = 24.0;
-			packIcon.Kind = (PackIconKind)2081;
-			canvas.Children.Add(packIcon);
-			TextBlock textBlock = new TextBlock();
-			// Trimming at the last separator gives the same label for a full path or a bare name.
-			textBlock.Text = text.Substring(text.LastIndexOf(StringResolver.Resolve(-208049097)) + 1);
-			textBlock.Margin = new Thickness(5.0, 0.0, 0.0, 0.0);
-			viewbox.Child = canvas;
-			stackPanel.Children.Add(viewbox);
-			stackPanel.Children.Add(textBlock);
-			return stackPanel;
 		}
 
 		public StackPanel CreateFileHeader(string text)
@@ -199,14 +172,6 @@ namespace App.Editor
 			stackPanel.Children.Add(viewbox);
 			stackPanel.Children.Add(textBlock);
 			return stackPanel;
-		}
-
-		public UIElement CloneElement(UIElement element)
-		{
-			// A null element gives null. The copy is a new tree rebuilt from XAML. Event handlers
-			// are not written by XamlWriter, so they are not carried over.
-			UIElement uIElement = element == null ? null : ((UIElement)XamlReader.Load(XmlReader.Create(new StringReader(XamlWriter.Save(element)), new XmlReaderSettings())));
-			return uIElement;
 		}
 
 		/// <summary>
@@ -287,22 +252,22 @@ namespace App.Editor
 
 		public static IEnumerable<T> EnumerateDescendants<T>(DependencyObject depObj) where T : DependencyObject
 		{
-			return new MainWindow.VisualEnumerable<T>(-2)
+			return new MainWindow.ChildEnumerable<T>(-2)
 			{
-				source = depObj
+				Root = depObj
 			};
 		}
 
 		public void OnTreeItemExpanded(object sender, RoutedEventArgs e)
 		{
-			MainWindow.ExpandHandler handler = new MainWindow.ExpandHandler();
-			handler.sender = sender;
-			handler.window = this;
+			MainWindow.DispatchHelper handler = new MainWindow.DispatchHelper();
+			handler.Source = sender;
+			handler.Owner = this;
 			try
 			{
 				// Invoke runs Run to completion before returning, so exceptions thrown inside
 				// reach the catch below.
-				Application.Current.Dispatcher.Invoke(new Action(handler.Run));
+				Application.Current.Dispatcher.Invoke(new Action(handler.Populate));
 			}
 			catch (Exception ex2)
 			{
@@ -315,43 +280,10 @@ namespace App.Editor
 			}
 		}
 
-		private void OnTitleBarMouseDown(object sender, MouseButtonEventArgs e)
-		{
-			bool flag = e.ChangedButton == MouseButton.Left;
-			if (flag)
-			{
-				try
-				{
-					// DragMove throws when the left button is no longer down. In that case the
-					// handler ends before the maximize checks.
-					base.DragMove();
-				}
-				catch
-				{
-					return;
-				}
-			}
-			bool flag2 = e.ChangedButton == MouseButton.Left && e.ClickCount == 2 && base.WindowState != WindowState.Maximized;
-			if (flag2)
-			{
-				base.WindowState = WindowState.Maximized;
-			}
-			bool flag3 = e.LeftButton == MouseButtonState.Pressed && e.ClickCount == 2 && base.WindowState == WindowState.Maximized;
-			if (flag3)
-			{
-				base.WindowState = WindowState.Normal;
-			}
-		}
-
 		private void OnCloseClick(object sender, RoutedEventArgs e)
 		{
 			// Kill ends the process at once, so no Closing events or other shutdown code run.
 			Process.GetCurrentProcess().Kill();
-		}
-
-		private void OnMinimizeClick(object sender, RoutedEventArgs e)
-		{
-			base.WindowState = WindowState.Minimized;
 		}
 
 		/// <summary>
@@ -534,13 +466,13 @@ namespace App.Editor
 
 		public TabItem AddTab(string header, string content)
 		{
-			MainWindow.NewTabContext context = new MainWindow.NewTabContext();
-			context.window = this;
-			context.content = content;
-			context.header = header;
+			MainWindow.EditorState context = new MainWindow.EditorState();
+			context.Owner = this;
+			context.Title = content;
+			context.Header = header;
 			// Invoke is synchronous, so CurrentTab is read after Run has finished.
-			Application.Current.Dispatcher.Invoke(new Action(context.Run));
-			return this.CurrentTab;
+			Application.Current.Dispatcher.Invoke(new Action(context.CreateTabItem));
+			return this.editorTab;
 		}
 
 		public static string BuildFillString(int length)
@@ -576,7 +508,43 @@ namespace App.Editor
 
 		private void OnRefreshClick(object sender, RoutedEventArgs e)
 		{
-			this.RefreshTree();
+			this.PopulateTree();
 		}
+
+		private sealed class EditorContext
+		{
+			public TextEditor editor;
+
+			internal async Task InitializeAsync()
+			{
+				await Task.Yield();
+				this.editor.Focus();
+			}
+
+			internal void OnDrop(object sender, DragEventArgs e)
+			{
+				if (e.Data.GetDataPresent(DataFormats.FileDrop))
+				{
+					string[] files = (string[])e.Data.GetData(DataFormats.FileDrop);
+					this.editor.Text = File.ReadAllText(files[0]);
+				}
+			}
+		}
+
+		private sealed class CharSelectorCache
+		{
+			public static readonly MainWindow.CharSelectorCache Instance = new MainWindow.CharSelectorCache();
+
+			private readonly Random random = new Random();
+
+			internal char SelectChar(string characters)
+			{
+				return characters[this.random.Next(characters.Length)];
+			}
+		}
+	}
+
+	public class CustomLineElementGenerator : VisualLineElementGenerator
+	{
 	}
 }
