@@ -265,8 +265,8 @@ namespace App.Browser
 			handler.Owner = this;
 			try
 			{
-				// Invoke runs Run to completion before returning, so exceptions thrown inside
-				// reach the catch below.
+				// Invoke runs Populate to completion before returning. Populate is async void, so
+				// an exception it lets out goes to the dispatcher, not to the catch below.
 				Application.Current.Dispatcher.Invoke(new Action(handler.Populate));
 			}
 			catch (Exception ex2)
@@ -470,7 +470,7 @@ namespace App.Browser
 			context.Owner = this;
 			context.Title = content;
 			context.Header = header;
-			// Invoke is synchronous, so CurrentTab is read after Run has finished.
+			// Invoke is synchronous, so editorTab is read after CreateTabItem has finished.
 			Application.Current.Dispatcher.Invoke(new Action(context.CreateTabItem));
 			return this.editorTab;
 		}
