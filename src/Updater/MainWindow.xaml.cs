@@ -387,6 +387,7 @@ namespace App.Browser
             // Binds the Save command (Ctrl+S) in this tab's editor: it writes the editor's text to a file the user picks.
             internal void BindSaveButton(object sender, RoutedEventArgs e)
             {
+                Tab.Loaded -= BindSaveButton;
                 Editor.CommandBindings.Add(new CommandBinding(ApplicationCommands.Save, OnSave));
             }
 
