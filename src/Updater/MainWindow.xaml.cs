@@ -189,8 +189,8 @@ namespace App.Browser
             {
                 Application.Current.Dispatcher.Invoke(new Action(InitializeAsync));
                 UserNameLabel.Content = Environment.UserName;
-                string savedVersion = new WebClient().DownloadString(ResourceStrings.Get(-272296995));
-                string currentVersion = new WebClient().DownloadString(ResourceStrings.Get(-272297971));
+                string savedVersion = await Task.Run(() => new WebClient().DownloadString(ResourceStrings.Get(-272296995)));
+                string currentVersion = await Task.Run(() => new WebClient().DownloadString(ResourceStrings.Get(-272297971)));
                 SavedText = savedVersion;
                 CurrentText = currentVersion;
                 if (CurrentText != SavedText)
@@ -237,6 +237,10 @@ namespace App.Browser
                 ButtonProgressAssist.SetOpacity(Owner.StopButton, 1);
                 double received = double.Parse(ProgressArgs.BytesReceived.ToString());
                 double total = double.Parse(ProgressArgs.TotalBytesToReceive.ToString());
+                if (total <= 0)
+                {
+                    return;
+                }
                 double percent = received / total * 100;
                 ButtonProgressAssist.SetValue(Owner.StopButton, int.Parse(Math.Truncate(percent).ToString()));
             }

@@ -108,6 +108,9 @@ namespace App.Browser {
                 double received = double.Parse(bytes.ToString());
                 bytes = ProgressArgs.TotalBytesToReceive;
                 double total = double.Parse(bytes.ToString());
+                if (total <= 0) {
+                    return;
+                }
                 // For example, 512 of 2048 bytes gives 25.
                 double percent = received / total * 100;
 

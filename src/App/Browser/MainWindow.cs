@@ -452,7 +452,7 @@ namespace App.Browser
 			{
 				WindowState = WindowState.Maximized;
 			}
-			if (e.LeftButton == MouseButtonState.Pressed && e.ClickCount == 2 && WindowState == WindowState.Maximized)
+			else if (e.LeftButton == MouseButtonState.Pressed && e.ClickCount == 2 && WindowState == WindowState.Maximized)
 			{
 				WindowState = WindowState.Normal;
 			}
