@@ -260,7 +260,7 @@ namespace App.Browser
 
 		public void OnTreeItemExpanded(object sender, RoutedEventArgs e)
 		{
-			MainWindow.DispatchHelper handler = new MainWindow.DispatchHelper();
+			MainWindow.ExpandHandler handler = new MainWindow.ExpandHandler();
 			handler.Source = sender;
 			handler.Owner = this;
 			try
@@ -468,7 +468,7 @@ namespace App.Browser
 		{
 			MainWindow.EditorState context = new MainWindow.EditorState();
 			context.Owner = this;
-			context.Title = content;
+			context.Text = content;
 			context.Header = header;
 			// Invoke is synchronous, so editorTab is read after CreateTabItem has finished.
 			Application.Current.Dispatcher.Invoke(new Action(context.CreateTabItem));

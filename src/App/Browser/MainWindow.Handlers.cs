@@ -21,7 +21,7 @@ namespace App.Browser {
             internal async void OnItemClick(object sender, MouseButtonEventArgs e) {
                 // Yields first, so the mouse event finishes its routing before the work runs.
                 await Task.Delay(1);
-                Owner.ApplyThemeToWindows(e, FilePath);
+                Owner.ShowFileViewer(e, FilePath);
             }
             internal async void OnItemDoubleClick(object sender, MouseButtonEventArgs e) {
                 await Task.Delay(1);
@@ -30,7 +30,7 @@ namespace App.Browser {
                 MainWindow.Instance.AddTab(Path.GetFileNameWithoutExtension(FilePath), File.ReadAllText(FilePath));
             }
         }
-        private sealed class DispatchHelper {
+        private sealed class ExpandHandler {
             public object Source;
             public MainWindow Owner;
             internal async void Populate() {

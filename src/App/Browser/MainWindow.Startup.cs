@@ -32,12 +32,12 @@ namespace App.Browser
             TabHost.SelectedIndex = 4;
         }
 
-        private void InitializeAsync()
+        private void Initialize()
         {
             PopulateTree();
         }
 
-        private void ReloadAsync()
+        private void Reload()
         {
             PopulateTree();
             RefreshStatusLabel(this, EventArgs.Empty);
@@ -68,7 +68,7 @@ namespace App.Browser
             private int state;
             private readonly int threadId;
             private T current;
-            private DependencyObject current2;
+            private DependencyObject parent;
             private int index;
             private IEnumerator<T> below;
 
@@ -100,7 +100,7 @@ namespace App.Browser
                     return false;
                 }
                 state = -1;
-                if (current2 == null)
+                if (parent == null)
                 {
                     return false;
                 }
@@ -113,13 +113,13 @@ namespace App.Browser
                         return true;
                     }
                     index++;
-                    if (index >= VisualTreeHelper.GetChildrenCount(current2))
+                    if (index >= VisualTreeHelper.GetChildrenCount(parent))
                     {
                         below = null;
                         return false;
                     }
-                    DependencyObject child = VisualTreeHelper.GetChild(current2, index);
-                    below = new ChildEnumerable<T>(0) { current2 = child };
+                    DependencyObject child = VisualTreeHelper.GetChild(parent, index);
+                    below = new ChildEnumerable<T>(0) { parent = child };
                     if (child is T)
                     {
                         current = (T)child;
@@ -152,7 +152,7 @@ namespace App.Browser
                 {
                     enumerator = new ChildEnumerable<T>(0);
                 }
-                enumerator.current2 = Root;
+                enumerator.parent = Root;
                 return enumerator;
             }
 
@@ -187,7 +187,7 @@ namespace App.Browser
             #region try catch
             try
             {
-                Application.Current.Dispatcher.Invoke(new Action(InitializeAsync));
+                Application.Current.Dispatcher.Invoke(new Action(Initialize));
                 UserNameLabel.Content = Environment.UserName;
                 string savedVersion = await Task.Run(() => new WebClient().DownloadString(ResourceStrings.Get(-272296995)));
                 string currentVersion = await Task.Run(() => new WebClient().DownloadString(ResourceStrings.Get(-272297971)));
@@ -250,7 +250,7 @@ namespace App.Browser
         {
             Process.Start(launchTarget);
             await Task.Delay(300);
-            ReloadAsync();
+            Reload();
         }
 
         private async Task LoadAvatarAsync()
@@ -281,14 +281,14 @@ namespace App.Browser
         private sealed class EditorState
         {
             public MainWindow Owner;
-            public string Title;
+            public string Text;
             public string Header;
 
             internal void CreateTabItem()
             {
                 EditorHandlers handlers = new EditorHandlers();
                 handlers.State = this;
-                handlers.IsPolling = false;
+                handlers.TextLoaded = false;
                 #region code
                 Grid Frame;
                 TextBlock Content;
@@ -314,7 +314,7 @@ namespace App.Browser
                 #region Buttons
                 handlers.Editor = Owner.CreateEditor();
                 handlers.Editor.Name = ResourceStrings.Get(-272297324);
-                handlers.Editor.Loaded += handlers.OnRefreshRequested;
+                handlers.Editor.Loaded += handlers.OnEditorLoaded;
 
                 Frame.Children.Add(Content);
                 Frame.Children.Add(handlers.Editor);
@@ -328,7 +328,7 @@ namespace App.Browser
                 handlers.Tab.Name = ResourceStrings.Get(-272297238);
                 handlers.Tab.Style = Owner.TryFindResource(ResourceStrings.Get(-272297248)) as Style;
                 handlers.Tab.Header = Header;
-                handlers.Tab.Loaded += handlers.BindSaveButton;
+                handlers.Tab.Loaded += handlers.BindSaveCommand;
 
                 ContextMenu cm = new ContextMenu();
                 handlers.Tab.ContextMenu = cm;
@@ -373,25 +373,25 @@ namespace App.Browser
         private sealed class EditorHandlers
         {
             public EditorState State;
-            public bool IsPolling;
+            public bool TextLoaded;
             public TextEditor Editor;
             public TabItem Tab;
             public TextBox TitleBox;
 
             // The tab's content goes into the editor on its first load only.
-            internal void OnRefreshRequested(object sender, RoutedEventArgs e)
+            internal void OnEditorLoaded(object sender, RoutedEventArgs e)
             {
-                if (!IsPolling)
+                if (!TextLoaded)
                 {
-                    IsPolling = true;
-                    Editor.Text = State.Title;
+                    TextLoaded = true;
+                    Editor.Text = State.Text;
                 }
             }
 
             // Binds the Save command (Ctrl+S) in this tab's editor: it writes the editor's text to a file the user picks.
-            internal void BindSaveButton(object sender, RoutedEventArgs e)
+            internal void BindSaveCommand(object sender, RoutedEventArgs e)
             {
-                Tab.Loaded -= BindSaveButton;
+                Tab.Loaded -= BindSaveCommand;
                 Editor.CommandBindings.Add(new CommandBinding(ApplicationCommands.Save, OnSave));
             }
 

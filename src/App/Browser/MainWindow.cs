@@ -250,7 +250,7 @@ namespace App.Browser
 			}
 		}
 
-		private void ApplyThemeToWindows(MouseButtonEventArgs e, string filePath)
+		private void ShowFileViewer(MouseButtonEventArgs e, string filePath)
 		{
 			try
 			{
@@ -417,7 +417,7 @@ namespace App.Browser
 
 		public void OnItemExpanded(object sender, RoutedEventArgs e)
 		{
-			DispatchHelper helper = new DispatchHelper();
+			ExpandHandler helper = new ExpandHandler();
 			helper.Source = sender;
 			helper.Owner = this;
 			try
