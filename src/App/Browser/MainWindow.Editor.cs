@@ -96,11 +96,10 @@ namespace App.Browser
 				// Any exception stops both loops, so the tree keeps only the items added before
 				// the failure. The text shows the message and then the full exception with its
 				// stack trace. Answering Yes copies it.
-				string text5 = StringResolver.Resolve(-208048580) + ex.Message.ToString() + StringResolver.Resolve(-208048539) + ex;
-				bool flag3 = MessageBox.Show(text5, StringResolver.Resolve(-208055037), MessageBoxButton.YesNo, MessageBoxImage.Hand) == MessageBoxResult.Yes;
-				if (flag3)
+				string message = StringResolver.Resolve(-208048580) + ex.Message + StringResolver.Resolve(-208048539) + ex;
+				if (MessageBox.Show(message, StringResolver.Resolve(-208055037), MessageBoxButton.YesNo, MessageBoxImage.Hand) == MessageBoxResult.Yes)
 				{
-					Clipboard.SetText(text5);
+					Clipboard.SetText(message);
 				}
 			}
 		}
@@ -271,11 +270,10 @@ namespace App.Browser
 			}
 			catch (Exception ex2)
 			{
-				string text6 = StringResolver.Resolve(-208048580) + ex2.Message.ToString() + StringResolver.Resolve(-208048539) + ex2;
-				bool flag8 = MessageBox.Show(text6, StringResolver.Resolve(-208055024), MessageBoxButton.YesNo, MessageBoxImage.Hand) == MessageBoxResult.Yes;
-				if (flag8)
+				string message = StringResolver.Resolve(-208048580) + ex2.Message + StringResolver.Resolve(-208048539) + ex2;
+				if (MessageBox.Show(message, StringResolver.Resolve(-208055024), MessageBoxButton.YesNo, MessageBoxImage.Hand) == MessageBoxResult.Yes)
 				{
-					Clipboard.SetText(text6);
+					Clipboard.SetText(message);
 				}
 			}
 		}
@@ -297,7 +295,7 @@ namespace App.Browser
 				StringReader input = new StringReader(text);
 				XmlReader reader = XmlReader.Create(input, new XmlReaderSettings());
 				object obj = XamlReader.Load(reader);
-				return (T)((object)obj);
+				return (T)obj;
 			}
 			catch
 			{
@@ -344,13 +342,13 @@ namespace App.Browser
 							bool flag5 = frameworkElement != null && frameworkElement.Name == childName;
 							if (flag5)
 							{
-								t = (T)((object)child);
+								t = (T)child;
 								break;
 							}
 						}
 						else
 						{
-							t = (T)((object)child);
+							t = (T)child;
 							break;
 						}
 					}
@@ -440,11 +438,10 @@ namespace App.Browser
 			}
 			catch (Exception ex)
 			{
-				string text = StringResolver.Resolve(-208048580) + ex.Message.ToString() + StringResolver.Resolve(-208048539) + ex;
-				bool flag = MessageBox.Show(text, StringResolver.Resolve(-208054958), MessageBoxButton.YesNo, MessageBoxImage.Hand) == MessageBoxResult.Yes;
-				if (flag)
+				string message = StringResolver.Resolve(-208048580) + ex.Message + StringResolver.Resolve(-208048539) + ex;
+				if (MessageBox.Show(message, StringResolver.Resolve(-208054958), MessageBoxButton.YesNo, MessageBoxImage.Hand) == MessageBoxResult.Yes)
 				{
-					Clipboard.SetText(text);
+					Clipboard.SetText(message);
 				}
 			}
 			try
@@ -453,11 +450,10 @@ namespace App.Browser
 			}
 			catch (Exception ex2)
 			{
-				string text2 = StringResolver.Resolve(-208048580) + ex2.Message.ToString() + StringResolver.Resolve(-208048539) + ex2;
-				bool flag2 = MessageBox.Show(text2, StringResolver.Resolve(-208054937), MessageBoxButton.YesNo, MessageBoxImage.Hand) == MessageBoxResult.Yes;
-				if (flag2)
+				string message = StringResolver.Resolve(-208048580) + ex2.Message + StringResolver.Resolve(-208048539) + ex2;
+				if (MessageBox.Show(message, StringResolver.Resolve(-208054937), MessageBoxButton.YesNo, MessageBoxImage.Hand) == MessageBoxResult.Yes)
 				{
-					Clipboard.SetText(text2);
+					Clipboard.SetText(message);
 				}
 			}
 			context.editor.TextArea.TextView.ElementGenerators.Add(new CustomLineElementGenerator());
@@ -480,7 +476,7 @@ namespace App.Browser
 			// Each repeat is mapped to one character by SelectChar, so the result has exactly
 			// length characters. Zero gives an empty string, and a negative length makes Repeat
 			// throw ArgumentOutOfRangeException.
-			return new string(Enumerable.ToArray<char>(Enumerable.Select<string, char>(Enumerable.Repeat<string>(StringResolver.Resolve(-208054924), length), MainWindow.CharSelectorCache.Instance.SelectChar)));
+			return new string(Enumerable.Repeat(StringResolver.Resolve(-208054924), length).Select(MainWindow.CharSelectorCache.Instance.SelectChar).ToArray());
 		}
 
 		private void OnNewTabClick(object sender, RoutedEventArgs e)

@@ -40,7 +40,6 @@ namespace App.Browser {
                 if (parentItem.Items.Count == 1 && parentItem.Items[0] == Owner.PlaceholderItem) {
                     parentItem.Items.Clear();
                     try {
-                        var parentDirectory = Path.GetDirectoryName(parentItem.Tag.ToString());
                         var files = Directory.GetFiles(parentItem.Tag.ToString());
                         for (int i = 0; i < files.Length; i++) {
                             var handler = new FileItemHandler();
@@ -146,12 +145,11 @@ namespace App.Browser {
             string title = Convert.ToString(root["full_name"]);
             string author = Convert.ToString(root["description"]);
             string imageUrl = Convert.ToString(root["owner"]["avatar_url"]);
-            string imageLink = imageUrl;
             BitmapImage image = new BitmapImage();
             // UriSource must be set between BeginInit and EndInit, or the image is not loaded from
             // it.
             image.BeginInit();
-            image.UriSource = new Uri(imageLink, UriKind.RelativeOrAbsolute);
+            image.UriSource = new Uri(imageUrl, UriKind.RelativeOrAbsolute);
             image.EndInit();
             AvatarBrush.ImageSource = image;
         }

@@ -204,13 +204,13 @@ namespace App.Browser
                     ThirdStatusLabel.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString(ResourceStrings.Get(-272297784)));
                 }
             }
-            catch (Exception E2)
+            catch (Exception ex)
             {
-                string E2S = ResourceStrings.Get(-272297768) + E2.Message.ToString() + ResourceStrings.Get(-272297725) + E2?.ToString();
+                string message = ResourceStrings.Get(-272297768) + ex.Message + ResourceStrings.Get(-272297725) + ex;
 
-                if (MessageBox.Show(E2S, ResourceStrings.Get(-272297622), MessageBoxButton.YesNo, MessageBoxImage.Error) == MessageBoxResult.Yes)
+                if (MessageBox.Show(message, ResourceStrings.Get(-272297622), MessageBoxButton.YesNo, MessageBoxImage.Error) == MessageBoxResult.Yes)
                 {
-                    Clipboard.SetText(E2S);
+                    Clipboard.SetText(message);
                 }
             }
             #endregion

@@ -241,8 +241,7 @@ namespace App.Browser
 			}
 			catch (Exception ex)
 			{
-				string details = ex != null ? ex.ToString() : null;
-				string message = StringTable.Lookup(2050089832) + ex.Message.ToString() + StringTable.Lookup(2050089889) + details;
+				string message = StringTable.Lookup(2050089832) + ex.Message + StringTable.Lookup(2050089889) + ex;
 				if (MessageBox.Show(message, StringTable.Lookup(2050091775), MessageBoxButton.YesNo, MessageBoxImage.Hand) == MessageBoxResult.Yes)
 				{
 					Clipboard.SetText(message);
@@ -265,16 +264,16 @@ namespace App.Browser
 					if (window.GetType() == typeof(FileViewerWindow))
 					{
 						FileViewerWindow themed = (FileViewerWindow)window;
-						themed.HeaderBorder.Background = (Brush)new BrushConverter().ConvertFrom(PanelBackground.ToString());
-						themed.OpenButton.Background = (Brush)new BrushConverter().ConvertFrom(ButtonBackground.ToString());
-						themed.ImportButton.Background = (Brush)new BrushConverter().ConvertFrom(ButtonBackground.ToString());
-						themed.DeleteButton.Background = (Brush)new BrushConverter().ConvertFrom(ButtonBackground.ToString());
-						themed.ClearButton.Background = (Brush)new BrushConverter().ConvertFrom(ButtonBackground.ToString());
-						themed.ContentBorder.Background = (Brush)new BrushConverter().ConvertFrom(HeaderBackground.ToString());
-						themed.OpenIcon.Foreground = (Brush)new BrushConverter().ConvertFrom(TextForeground.ToString());
-						themed.ImportIcon.Foreground = (Brush)new BrushConverter().ConvertFrom(IconForeground.ToString());
-						themed.DeleteIcon.Foreground = (Brush)new BrushConverter().ConvertFrom(CloseForeground.ToString());
-						themed.ClearIcon.Foreground = (Brush)new BrushConverter().ConvertFrom(MinimizeForeground.ToString());
+						themed.HeaderBorder.Background = (Brush)new BrushConverter().ConvertFrom(PanelBackground);
+						themed.OpenButton.Background = (Brush)new BrushConverter().ConvertFrom(ButtonBackground);
+						themed.ImportButton.Background = (Brush)new BrushConverter().ConvertFrom(ButtonBackground);
+						themed.DeleteButton.Background = (Brush)new BrushConverter().ConvertFrom(ButtonBackground);
+						themed.ClearButton.Background = (Brush)new BrushConverter().ConvertFrom(ButtonBackground);
+						themed.ContentBorder.Background = (Brush)new BrushConverter().ConvertFrom(HeaderBackground);
+						themed.OpenIcon.Foreground = (Brush)new BrushConverter().ConvertFrom(TextForeground);
+						themed.ImportIcon.Foreground = (Brush)new BrushConverter().ConvertFrom(IconForeground);
+						themed.DeleteIcon.Foreground = (Brush)new BrushConverter().ConvertFrom(CloseForeground);
+						themed.ClearIcon.Foreground = (Brush)new BrushConverter().ConvertFrom(MinimizeForeground);
 					}
 				}
 			}
@@ -426,8 +425,7 @@ namespace App.Browser
 			}
 			catch (Exception ex)
 			{
-				string details = ex != null ? ex.ToString() : null;
-				string message = StringTable.Lookup(2050089832) + ex.Message.ToString() + StringTable.Lookup(2050089889) + details;
+				string message = StringTable.Lookup(2050089832) + ex.Message + StringTable.Lookup(2050089889) + ex;
 				if (MessageBox.Show(message, StringTable.Lookup(2050091724), MessageBoxButton.YesNo, MessageBoxImage.Hand) == MessageBoxResult.Yes)
 				{
 					Clipboard.SetText(message);
